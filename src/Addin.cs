@@ -76,6 +76,46 @@ namespace OutlookAddIn
             }
         }
 
+        public void OnStartupComplete(ref System.Array custom)
+        {
+            rdoSession = new Redemption.RDOSession();
+            rdoSession.MAPIOBJECT = applicationObject.Session.MAPIOBJECT;
+            datastore = new DataStore();
+            buyMe = new OutlookAddIn.BuyNow.BuyNowForm();
+            datastore.DataStoreFactory(buyMe);
+            myActiveItems = new Hashtable();
+            myInspectors = (InspectorsClass)applicationObject.Inspectors;
+            myInspectors.NewInspector += new InspectorsEvents_NewInspectorEventHandler(myInspectors_NewInspector);
+
+            CommandBar menuBar = applicationObject.ActiveExplorer().CommandBars["Menu Bar"];
+            popup = (CommandBarPopup)menuBar.Controls.Add(MsoControlType.msoControlPopup, Type.Missing, Type.Missing, Type.Missing, true);
+            popup.Caption = QuickRoomPopupCaption;
+            popup.Tag = QuickRoomPopupTag;
+            toolbarButtonRoomAdd = AddPopupButton(QuickRoomButtonCaption, QuickRoomButtonTag);
+            toolbarButtonRoomAdd.Click += new _CommandBarButtonEvents_ClickEventHandler(OnToolbarButtonClick);
+            toolbarButtonManageResources = AddPopupButton(QuickRoomButtonNameGroupsCaption, QuickRoomButtonNameGroupsTag);
+            toolbarButtonManageResources.Click += new _CommandBarButtonEvents_ClickEventHandler(OnToolbarManageResourcesClick);
+        }
+
+        private CommandBarButton AddPopupButton(string caption, string tag)
+        {
+            CommandBarButton button = (CommandBarButton)popup.Controls.Add(MsoControlType.msoControlButton, Type.Missing, Type.Missing, Type.Missing, true);
+            button.Caption = caption;
+            button.Tag = tag;
+            return button;
+        }
+
+        /// <summary>
+        /// The CleanupUtility callback at host shutdown: removes the popup, then releases Outlook as
+        /// OnDisconnection does otherwise.
+        /// </summary>
+        private void PreShutdown()
+        {
+            popup.Delete(Type.Missing);
+            System.Array custom = new object[0];
+            OnBeginShutdown(ref custom);
+        }
+
         public void OnBeginShutdown(ref System.Array custom)
         {
             eventCleanup = null;

@@ -18,6 +18,37 @@ namespace OutlookAddIn
 
         private Shutdown shutdownHandlerDelegate;
 
+        public CleanupUtility(Microsoft.Office.Interop.Outlook.Application application, Shutdown shutdownHandler)
+        {
+            this.application = application;
+            this.shutdownHandlerDelegate = shutdownHandler;
+            this.eventSinks = new ArrayList();
+            this.explorers = application.Explorers;
+            this.inspectors = application.Inspectors;
+            foreach (Explorer explorer in this.explorers)
+            {
+                Explorers_NewExplorer(explorer);
+            }
+            foreach (Inspector inspector in this.inspectors)
+            {
+                Inspectors_NewInspector(inspector);
+            }
+            this.explorers.NewExplorer += new ExplorersEvents_NewExplorerEventHandler(Explorers_NewExplorer);
+            this.inspectors.NewInspector += new InspectorsEvents_NewInspectorEventHandler(Inspectors_NewInspector);
+        }
+
+        private void Explorers_NewExplorer(Explorer explorer)
+        {
+            ((ExplorerEvents_10_Event)explorer).Close += new ExplorerEvents_10_CloseEventHandler(Explorer_Close);
+            eventSinks.Add(explorer);
+        }
+
+        private void Inspectors_NewInspector(Inspector inspector)
+        {
+            ((InspectorEvents_10_Event)inspector).Close += new InspectorEvents_10_CloseEventHandler(Inspector_Close);
+            eventSinks.Add(inspector);
+        }
+
         /// <summary>
         /// The last explorer is closing and no inspectors remain, so Outlook is shutting down.
         /// </summary>

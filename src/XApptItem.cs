@@ -51,6 +51,43 @@ namespace OutlookAddIn
         [DllImport("user32.dll", ExactSpelling = true, CharSet = CharSet.Auto)]
         private static extern int GetForegroundWindow();
 
+        public XApptItem(object item, Microsoft.Office.Interop.Outlook.Application application, RDOSession session, ref DataStore datastore, OutlookAddIn.BuyNow.BuyNowForm buyMe)
+        {
+            this.myApptItem = item is MeetingItem ? ((MeetingItem)item).GetAssociatedAppointment(false) : (AppointmentItem)item;
+            this.applicationObject = application;
+            this.rdoSession = session;
+            this.thedatastore = datastore;
+            this.thebuyMe = buyMe;
+            this.myMissing = System.Reflection.Missing.Value;
+            this.myInspector = this.myApptItem.GetInspector;
+
+            // A temporary bar of four buttons, tagged with this item's ID and the group's letter.
+            this.myCommandBar = this.myInspector.CommandBars.Add("QuickRoom2", MsoBarPosition.msoBarTop, false, true);
+            this.myButtonGroupA = this.AddGroupButton(groupA, "A");
+            this.myButtonGroupB = this.AddGroupButton(groupB, "B");
+            this.myButtonGroupC = this.AddGroupButton(groupC, "C");
+            this.myButtonGroupAll = this.AddGroupButton(groupAll, "Z");
+            ((InspectorEvents_10_Event)this.myInspector).Close += new InspectorEvents_10_CloseEventHandler(this.myInspector_Close);
+        }
+
+        private CommandBarButton AddGroupButton(string caption, string group)
+        {
+            CommandBarButton button = (CommandBarButton)this.myCommandBar.Controls.Add(MsoControlType.msoControlButton, this.myMissing, this.myMissing, this.myMissing, true);
+            button.Caption = caption;
+            button.Tag = this.HashCode + group;
+            button.Click += new _CommandBarButtonEvents_ClickEventHandler(this.myButton_Click);
+            return button;
+        }
+
+        private void myInspector_Close()
+        {
+            this.myCommandBar.Delete();
+            if (this.itemClosedHandler != null)
+            {
+                this.itemClosedHandler(this, new XEventArgs(this.HashCode));
+            }
+        }
+
         public event XEventHandler Item_Closed
         {
             add
