@@ -33,7 +33,7 @@ namespace Microsoft.Office.Interop.Outlook
 
         public Application(string galPath)
         {
-            Session = new NameSpace(File.Exists(galPath) ? File.ReadAllLines(galPath).Where(line => line.Trim() != "").Select(line => line.Split(';')).ToList() : null);
+            Session = new NameSpace(File.Exists(galPath) ? File.ReadAllLines(galPath).Where(line => line.Trim() != "").Select(line => line.Split(';').Select(part => part.Trim()).ToArray()).ToList() : null);
             Explorers.Add(new Explorer(this));
         }
 
@@ -201,9 +201,9 @@ namespace Microsoft.Office.Interop.Outlook
         // Matches the GAL by address or name, and takes the GAL's name.
         public bool Resolve()
         {
-            entry = session.Gal?.FirstOrDefault(e => e.Take(2).Any(part => string.Equals(part.Trim(), Name, StringComparison.OrdinalIgnoreCase)));
+            entry = session.Gal?.FirstOrDefault(e => e.Take(2).Any(part => string.Equals(part, Name, StringComparison.OrdinalIgnoreCase)));
             if (entry != null)
-                Name = entry[0].Trim();
+                Name = entry[0];
             return entry != null;
         }
 

@@ -33,7 +33,7 @@ namespace Redemption
             ListBox list = new ListBox { Dock = DockStyle.Fill };
             ListBox picked = new ListBox { Dock = DockStyle.Right, Width = 200 };
             FlowLayoutPanel buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 64 };
-            list.Items.AddRange(entries.Select(entry => (object)entry[0].Trim()).ToArray());
+            list.Items.AddRange(entries.Select(entry => (object)entry[0]).ToArray());
             string[] labels = { ToLabel, CcLabel, BccLabel };
             for (int type = 1; type <= RecipLists; type++)
             {
@@ -44,8 +44,8 @@ namespace Redemption
                     if (list.SelectedIndex < 0)
                         return;
                     string[] entry = entries[list.SelectedIndex];
-                    picks.Add(new RDORecipient { Name = entry[0].Trim(), Address = entry[1].Trim(), Type = wellType });
-                    picked.Items.Add(labels[wellType - 1] + ": " + entry[0].Trim());
+                    picks.Add(new RDORecipient { Name = entry[0], Address = entry[1], Type = wellType });
+                    picked.Items.Add(labels[wellType - 1] + ": " + entry[0]);
                 };
                 buttons.Controls.Add(well);
             }
