@@ -328,9 +328,9 @@ namespace OutlookAddIn
                     // FreeBusy returns one character per 30-minute slot, with "0" meaning free;
                     // any other character marks the room busy.
                     string busyTimes = thisroom.FreeBusy(meetingStartDateTime, 30, false);
-                    // The check covers ceil(duration/30) slots starting at the start slot, so a
-                    // 45-minute meeting checks 2 slots.
-                    for (int i = halfHourIndex; i < halfHourIndex + (int)Math.Ceiling(ts.TotalMinutes / 30); i++)
+                    // The check covers every slot from the start slot to the one the meeting ends
+                    // in, so a 30-minute meeting at 09:50 checks 09:30 and 10:00.
+                    for (int i = halfHourIndex; i < halfHourIndex + (int)Math.Ceiling((ts.TotalMinutes + meetingStartDateTime.TimeOfDay.TotalMinutes % 30) / 30); i++)
                     {
                         if (busyTimes.Substring(i, 1) != "0")
                         {

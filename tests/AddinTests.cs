@@ -76,11 +76,16 @@ public class AddinTests : IDisposable
             string.Join("|", contacts.Folders.SelectMany(folder => folder.Items.Cast<ContactItem>().Select(room => folder.Name + ": " + room.FullName + " " + room.Email1Address))));
     }
 
-    // A meeting at 09:40 for 45 minutes takes the slots from 09:30 to 10:30.
+    // A meeting at 09:40 for 45 minutes takes the slots from 09:30 to 10:30, one at 10:20 for 30
+    // minutes those from 10:00 to 11:00.
     [Fact]
     public void AGroupButtonOffersTheFreeRoomsAndAddsThePick()
     {
         LoadWithGroups();
+        Program.Run(app, "meeting 2026-12-14 10:20 30");
+        Click("Group A", "Cancel");
+        Assert.DoesNotContain(": Room 2", seen);
+        Program.Run(app, "close");
         Program.Run(app, "meeting 2026-12-14 09:40 45");
         Click("Group A", "Room 2", "OK");
         Assert.Equal(": Room 2", seen.Last());
