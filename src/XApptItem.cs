@@ -314,51 +314,56 @@ namespace OutlookAddIn
             ProcessingForm processingWithProgress = new ProcessingForm(tiercontacts.Count);
             processingWithProgress.Show(new WindowWrapper(new IntPtr(GetForegroundWindow())));
 
-            foreach (Microsoft.Office.Interop.Outlook.ContactItem mailRoom in tiercontacts)
+            try
             {
-                thisroom = applicationObject.Session.CreateRecipient(mailRoom.Email1Address);
-                if (thisroom.Resolve() == false)
+                foreach (Microsoft.Office.Interop.Outlook.ContactItem mailRoom in tiercontacts)
                 {
-                    MessageBox.Show("[" + mailRoom.FullName + "] is not in the Global Address List. QuickRoom2 will continue searching, but you will need to edit or delete this resource using the [Manage Resources] dialog.", "QuickRoom2");
-                    roomIsFree = false;
-                    thisroom = null;
-                }
-                else
-                {
-                    // FreeBusy returns one character per 30-minute slot, with "0" meaning free;
-                    // any other character marks the room busy.
-                    string busyTimes = thisroom.FreeBusy(meetingStartDateTime, 30, false);
-                    // The check covers every slot from the start slot to the one the meeting ends
-                    // in, so a 30-minute meeting at 09:50 checks 09:30 and 10:00.
-                    for (int i = halfHourIndex; i < halfHourIndex + (int)Math.Ceiling((ts.TotalMinutes + meetingStartDateTime.TimeOfDay.TotalMinutes % 30) / 30); i++)
+                    thisroom = applicationObject.Session.CreateRecipient(mailRoom.Email1Address);
+                    if (thisroom.Resolve() == false)
                     {
-                        if (busyTimes.Substring(i, 1) != "0")
-                        {
-                            roomIsFree = false;
-                            thisroom = null;
-                            break;
-                        }
-                        else
-                        {
-                            roomIsFree = true;
-                        }
-                    }
-
-                    if (roomIsFree == true)
-                    {
-                        // freeRooms and allrooms are filled together, so the index the picker
-                        // returns points to the same room in allrooms.
-                        freeRooms.Add(thisroom.Name);
-                        allrooms.Add(thisroom);
+                        MessageBox.Show("[" + mailRoom.FullName + "] is not in the Global Address List. QuickRoom2 will continue searching, but you will need to edit or delete this resource using the [Manage Resources] dialog.", "QuickRoom2");
                         roomIsFree = false;
                         thisroom = null;
                     }
+                    else
+                    {
+                        // FreeBusy returns one character per 30-minute slot, with "0" meaning free;
+                        // any other character marks the room busy.
+                        string busyTimes = thisroom.FreeBusy(meetingStartDateTime, 30, false);
+                        // The check covers every slot from the start slot to the one the meeting ends
+                        // in, so a 30-minute meeting at 09:50 checks 09:30 and 10:00.
+                        for (int i = halfHourIndex; i < halfHourIndex + (int)Math.Ceiling((ts.TotalMinutes + meetingStartDateTime.TimeOfDay.TotalMinutes % 30) / 30); i++)
+                        {
+                            if (busyTimes.Substring(i, 1) != "0")
+                            {
+                                roomIsFree = false;
+                                thisroom = null;
+                                break;
+                            }
+                            else
+                            {
+                                roomIsFree = true;
+                            }
+                        }
+
+                        if (roomIsFree == true)
+                        {
+                            // freeRooms and allrooms are filled together, so the index the picker
+                            // returns points to the same room in allrooms.
+                            freeRooms.Add(thisroom.Name);
+                            allrooms.Add(thisroom);
+                            roomIsFree = false;
+                            thisroom = null;
+                        }
+                    }
+
+                    processingWithProgress.incrementProgress();
                 }
-
-                processingWithProgress.incrementProgress();
             }
-
-            processingWithProgress.Close();
+            finally
+            {
+                processingWithProgress.Close();
+            }
 
             if (freeRooms.Count > 0)
             {
