@@ -245,7 +245,7 @@ namespace OutlookAddIn
                             room.FullName = thisrecipient.Name;
                         }
                         catch (System.Exception e)
-                        { MessageBox.Show("A selected room [" + thisrecipient.Name + "] could not be converted from recipient to contact, becuase: " + e.Message); }
+                        { MessageBox.Show("A selected room [" + thisrecipient.Name + "] could not be converted from recipient to contact, becuase: " + e.Message); continue; }
                         try { room.Save(); }
                         catch (System.Exception e)
                         { MessageBox.Show("A selected room [" + thisrecipient.Name + "] could not be saved, becuase: " + e.Message); }
