@@ -120,7 +120,7 @@ namespace OutlookAddIn
         {
             // The last character of the tag selects the group and the rest must equal this item's
             // ID, so only the button of the window that owns it acts on a click.
-            String buttonTagID = ((CommandBarButton)control).Tag.Remove(((CommandBarButton)control).Tag.Length - 1, 1);
+            String buttonTagID = control.Tag.Remove(control.Tag.Length - 1, 1);
             if (buttonTagID != myID.ToString())
                 return;
 
@@ -166,19 +166,19 @@ namespace OutlookAddIn
 
             // Clicking the same button twice in a row passes first = false, so the search can
             // continue from lastFullName rather than starting over.
-            if (((CommandBarButton)control).Tag == lastButtonID)
+            if (control.Tag == lastButtonID)
             {
                 first = false;
             }
             else
             {
                 first = true;
-                lastButtonID = ((CommandBarButton)control).Tag;
+                lastButtonID = control.Tag;
             }
 
             // This keeps only the final character of the tag: "A", "B" or "C" picks one contact
             // folder, and "Z" searches all three in turn.
-            buttonTagID = ((CommandBarButton)control).Tag.Remove(0, ((CommandBarButton)control).Tag.Length - 1);
+            buttonTagID = control.Tag.Remove(0, control.Tag.Length - 1);
             if (buttonTagID != "Z")
             {
                 switch (buttonTagID)
@@ -203,7 +203,7 @@ namespace OutlookAddIn
                 {
                     // An empty search clears lastFullName, so the next click starts fresh.
                     lastFullName = "";
-                    MessageBox.Show("No free room available in " + ((CommandBarButton)control).Caption + " or none selected.", "QuickRoom2");
+                    MessageBox.Show("No free room available in " + control.Caption + " or none selected.", "QuickRoom2");
                     return;
                 }
 
