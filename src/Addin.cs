@@ -205,32 +205,32 @@ namespace OutlookAddIn
             if (recipientlist != null && recipientlist.Count > 0)
             {
                 Microsoft.Office.Interop.Outlook.NameSpace oNs = applicationObject.GetNamespace("mapi");
-                Microsoft.Office.Interop.Outlook.MAPIFolder rootRoomFolder = oNs.GetDefaultFolder(OlDefaultFolders.olFolderContacts) as Microsoft.Office.Interop.Outlook.MAPIFolder;
+                Microsoft.Office.Interop.Outlook.MAPIFolder rootRoomFolder = oNs.GetDefaultFolder(OlDefaultFolders.olFolderContacts);
 
                 // Each group folder is created under Contacts the first time a lookup of it
                 // throws.
                 try
-                { roomfolderA = rootRoomFolder.Folders[QuickRoom1] as Microsoft.Office.Interop.Outlook.MAPIFolder; }
+                { roomfolderA = rootRoomFolder.Folders[QuickRoom1]; }
                 catch
                 {
                     rootRoomFolder.Folders.Add(QuickRoom1, OlDefaultFolders.olFolderContacts);
-                    roomfolderA = rootRoomFolder.Folders[QuickRoom1] as Microsoft.Office.Interop.Outlook.MAPIFolder;
+                    roomfolderA = rootRoomFolder.Folders[QuickRoom1];
                 }
 
                 try
-                { roomfolderB = rootRoomFolder.Folders[QuickRoom2] as Microsoft.Office.Interop.Outlook.MAPIFolder; }
+                { roomfolderB = rootRoomFolder.Folders[QuickRoom2]; }
                 catch
                 {
                     rootRoomFolder.Folders.Add(QuickRoom2, OlDefaultFolders.olFolderContacts);
-                    roomfolderB = rootRoomFolder.Folders[QuickRoom2] as Microsoft.Office.Interop.Outlook.MAPIFolder;
+                    roomfolderB = rootRoomFolder.Folders[QuickRoom2];
                 }
 
                 try
-                { roomfolderC = rootRoomFolder.Folders[QuickRoom3] as Microsoft.Office.Interop.Outlook.MAPIFolder; }
+                { roomfolderC = rootRoomFolder.Folders[QuickRoom3]; }
                 catch
                 {
                     rootRoomFolder.Folders.Add(QuickRoom3, OlDefaultFolders.olFolderContacts);
-                    roomfolderC = rootRoomFolder.Folders[QuickRoom3] as Microsoft.Office.Interop.Outlook.MAPIFolder;
+                    roomfolderC = rootRoomFolder.Folders[QuickRoom3];
                 }
 
                 for (int i = 1; i <= recipientlist.Count; i++)

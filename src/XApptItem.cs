@@ -146,7 +146,7 @@ namespace OutlookAddIn
             Inspector thisinspector = applicationObject.ActiveInspector();
             AppointmentItem apptItem = thisinspector.CurrentItem as AppointmentItem;
 
-            Microsoft.Office.Interop.Outlook.MAPIFolder rootRoomFolder = oNs.GetDefaultFolder(OlDefaultFolders.olFolderContacts) as Microsoft.Office.Interop.Outlook.MAPIFolder;
+            Microsoft.Office.Interop.Outlook.MAPIFolder rootRoomFolder = oNs.GetDefaultFolder(OlDefaultFolders.olFolderContacts);
 
             if (rdoSession.AddressBook.GAL == null)
             {
@@ -273,7 +273,7 @@ namespace OutlookAddIn
             {
                 // A missing group folder makes the indexer throw, and that is treated as "the
                 // groups were never set up".
-                tier = maincontactfolder.Folders[roomtier] as Microsoft.Office.Interop.Outlook.MAPIFolder;
+                tier = maincontactfolder.Folders[roomtier];
             }
             catch
             {
