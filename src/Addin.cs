@@ -176,7 +176,7 @@ namespace OutlookAddIn
             Microsoft.Office.Interop.Outlook.MAPIFolder roomfolderC = null;
             Microsoft.Office.Interop.Outlook.ContactItem room = null;
             Redemption.RDOAddressBook gal;
-            Redemption.RDORecipients recipientlist = null; ;
+            Redemption.RDORecipients recipientlist = null;
 
             if (datastore.GetProductState == ProductState.FullTrial)
             {
@@ -235,7 +235,7 @@ namespace OutlookAddIn
 
                 for (int i = 1; i <= recipientlist.Count; i++)
                 {
-                    Redemption.RDORecipient thisrecipient = ((Redemption.RDORecipient)recipientlist.Item(i));
+                    Redemption.RDORecipient thisrecipient = recipientlist.Item(i);
                     try
                     {
                         try

@@ -306,7 +306,7 @@ namespace OutlookAddIn
             }
             else
             {
-                halfHourIndex = (int)(meetingStartDateTime.Hour * 60 / 30);
+                halfHourIndex = meetingStartDateTime.Hour * 60 / 30;
                 halfHourIndex += (int)Math.Truncate((double)meetingStartDateTime.Minute / 30);
             }
 
