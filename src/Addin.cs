@@ -175,7 +175,6 @@ namespace OutlookAddIn
             Microsoft.Office.Interop.Outlook.MAPIFolder roomfolderB = null;
             Microsoft.Office.Interop.Outlook.MAPIFolder roomfolderC = null;
             Microsoft.Office.Interop.Outlook.ContactItem room = null;
-            Redemption.RDOAddressBook gal;
             Redemption.RDORecipients recipientlist = null;
 
             if (datastore.GetProductState == ProductState.FullTrial)
@@ -194,10 +193,9 @@ namespace OutlookAddIn
 
             try
             {
-                gal = rdoSession.AddressBook;
                 // The three picker wells are labelled as groups A, B and C; a recipient's well
                 // comes back as its Type, which is used further down to pick the folder.
-                recipientlist = gal.ShowAddressBook(System.Reflection.Missing.Value, "Select QuickRoom2 Resources", false, true, 3, "Group A", "Group B", "Group C", System.Reflection.Missing.Value);
+                recipientlist = rdoSession.AddressBook.ShowAddressBook(System.Reflection.Missing.Value, "Select QuickRoom2 Resources", false, true, 3, "Group A", "Group B", "Group C", System.Reflection.Missing.Value);
             }
             catch (System.Exception)
             {
